@@ -1,0 +1,20 @@
+namespace Maestro
+{
+	#region Common Definitions
+    public struct EnumPolarityNames
+    {
+        public static string[] Name = { "Positive", "Negative" };
+    }
+    public struct EnumDeviceNames
+    {
+        /// <summary>
+        /// Index 0 is empty, so the names start at index 1.
+        /// </summary>
+        public static string[] Name = { "", "Maestro", "Telescope", "Dome", "Rotator", "Focuser", "FilterWheel" };
+    }
+    public struct EnumUnitFormatNames
+    {
+        public static string[] Name = { "Imperial", "Metric" };
+    }
+	#endregion
+}
