@@ -1,6 +1,10 @@
 namespace Maestro
 {
 	#region Common Definitions
+    /// <summary>
+    /// Hardware IDs sent in byte 12 of each packet; each value is the device's index in EnumDeviceNames.
+    /// </summary>
+    public enum EnumDevices { Focuser = 5 }
     public struct EnumPolarityNames
     {
         public static string[] Name = { "Positive", "Negative" };
