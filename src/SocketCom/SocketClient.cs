@@ -40,7 +40,8 @@ namespace SocketCom
 		{
 			if (ClientSender != null)
 			{
-			ClientSender.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+			if (ClientSender.Connected)	// Shutdown throws on a socket whose Connect failed
+				ClientSender.Shutdown(System.Net.Sockets.SocketShutdown.Both);
 			ClientSender.Close();
 		}
 		}

@@ -50,7 +50,6 @@ namespace ASCOM.MaestroFocuser
 			this.picASCOM.TabIndex = 3;
 			this.picASCOM.TabStop = false;
 			this.picASCOM.Click += new System.EventHandler(this.BrowseToAscom);
-			this.picASCOM.DoubleClick += new System.EventHandler(this.BrowseToAscom);
 			//
 			// labelDriverVersion
 			//
