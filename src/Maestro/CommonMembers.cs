@@ -40,7 +40,7 @@ namespace Maestro.ASCOM_CommonMembers
 			{
 				if (value)
 				{
-					socketClient.CreateSocketEndPoint(ReadHostPort(), SocketUtil.GetLocalIP_Adddress());
+					socketClient.CreateSocketEndPoint(ReadHostPort(), SocketUtil.GetLocalIP_Address());
 					socketClient.CreateAndConnectToSenderSocket(hardwareDevice);
 				}
 				else

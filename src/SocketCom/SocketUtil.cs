@@ -7,7 +7,7 @@ namespace SocketCom
 {
 	public static class SocketUtil
 	{
-		public static IPAddress GetLocalIP_Adddress()
+		public static IPAddress GetLocalIP_Address()
 		{
 			return Dns.GetHostEntry("localhost").AddressList[0];
 		}
@@ -29,7 +29,7 @@ namespace SocketCom
 		}
 
 		//Only for receiving
-		public static byte[] GetPacketAndParseHeader(Socket receive_socket, out ushort packet_len, out ushort seq_num, Maestro.EnumDevices excepted_device)
+		public static byte[] GetPacketAndParseHeader(Socket receive_socket, out ushort packet_len, out ushort seq_num, Maestro.EnumDevices expected_device)
 		{
 			// A reply is read in a single Receive of at most 512 bytes. The length check below
 			// rejects a read whose size differs from the header length.
@@ -72,7 +72,7 @@ namespace SocketCom
 
 			seq_num = BitConverter.ToUInt16(packet, 10);
 
-			if (packet[12] != (byte)excepted_device)
+			if (packet[12] != (byte)expected_device)
 				throw new SocketComException(-1879004663);
 
 			//remove buffer overhead

@@ -29,7 +29,7 @@ namespace MaestroStandIn
 
 		public void Start()
 		{
-			IPAddress address = SocketUtil.GetLocalIP_Adddress();
+			IPAddress address = SocketUtil.GetLocalIP_Address();
 			listener = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			listener.Bind(new IPEndPoint(address, 0));
 			listener.Listen(5);
