@@ -238,7 +238,7 @@ namespace SocketCom
 			// At most 49 characters, leaving room for the terminator in the 50-byte field. Longer
 			// commands return 0xA8 without sending anything.
 			if (command.Length > 49)
-				return (byte)'\xA8';
+				return 0xA8;
 
 			System.Text.Encoding.UTF8.GetBytes(command).CopyTo(output_packet, 19);
 
@@ -268,7 +268,7 @@ namespace SocketCom
 			if (input_packet[3] != (byte)'@')
 				throw new SocketComException(-1879004643);
 
-			if (input_packet[17] != (byte)0xCC) //TYPE_INTERFACE
+			if (input_packet[17] != 0xCC) //TYPE_INTERFACE
 				throw new SocketComException(-1879004651);
 
 			var replyType = input_packet[18];
@@ -282,7 +282,7 @@ namespace SocketCom
 				// a packetLen of 25 gives 5 characters at offsets 19 to 23.
 				reply = System.Text.Encoding.UTF8.GetString(input_packet, 19, packetLen - 19 - 1);
 			} 
-			else if (replyType == (byte)'\x8F' || replyType == (byte)'\xA5') // ack without reply
+			else if (replyType == 0x8F || replyType == 0xA5) // ack without reply
 				reply = "";
 			else
 				throw new SocketComException(-1879004642);
@@ -325,7 +325,7 @@ namespace SocketCom
 			if (input_packet[3] != (byte)'>')
 				throw new SocketComException(-1879004648);
 
-			if (input_packet[17] != (byte)0xCC) //TYPE_INTERFACE
+			if (input_packet[17] != 0xCC) //TYPE_INTERFACE
 				throw new SocketComException(-1879004651);
 
 			// The status value starts at offset 18 of the reply. Example: an int reply of 22 bytes
@@ -371,11 +371,8 @@ namespace SocketCom
 				//Find the null termination to determine string length
 				for (strLen = 0 ; input_packet[i] != 0 ; i++, strLen++);
 
-				byte[] temp = new byte[strLen];
-				Array.Copy(input_packet, 15, temp, 0, strLen);
-
 				// Create string
-				this.NACK_Message = System.Text.Encoding.UTF8.GetString(temp, 0, strLen);
+				this.NACK_Message = System.Text.Encoding.UTF8.GetString(input_packet, 15, strLen);
 				
 				throw new SocketComException(-1879004641); // *** NACK WAS RECEIVED ***
 			}

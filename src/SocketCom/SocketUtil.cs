@@ -78,7 +78,7 @@ namespace SocketCom
 			//remove buffer overhead
 
 			byte[] new_packet = new byte[len];
-			Array.Copy(packet, new_packet, (int)len);
+			Array.Copy(packet, new_packet, len);
 
 			return new_packet;
 		}

@@ -266,7 +266,7 @@ namespace ASCOM.MaestroFocuser
 					// rounded. Math.Round rounds halves to even, so 12,345 / 100 = 123.45 gives
 					// 123 and 250 / 100 = 2.5 gives 2.
 					return (int)Math.Round((double)socketClient.QueryStatus_int(EnumFocuserStatusID_int.Position)
-							/ (double)socketClient.QueryStatus_int(EnumFocuserStatusID_int.MotorStepRatio));
+							/ socketClient.QueryStatus_int(EnumFocuserStatusID_int.MotorStepRatio));
 				} catch (Exception e) {
 					CommonMembers.SocketsExceptionHandler(e, "Position");
 				}
@@ -346,7 +346,7 @@ namespace ASCOM.MaestroFocuser
 				// Positions are scaled from focuser steps to motor counts. The product fits in an
 				// int because position is at most MaxStep. Example: 1000 * 100 = 100000, sent as
 				// "JFgo0x000186A0".
-				string maestroPosition = SocketUtil.ConvertNumToATCL_Hex(position * (int) socketClient.QueryStatus_int(EnumFocuserStatusID_int.MotorStepRatio));
+				string maestroPosition = SocketUtil.ConvertNumToATCL_Hex(position * socketClient.QueryStatus_int(EnumFocuserStatusID_int.MotorStepRatio));
 				CommonMembers.SendATCL_Command("JFgo" + maestroPosition);
 				// The latch starts only after the move command was sent without an exception.
 				// IsMoving then reports true for the whole latency window, whatever the server
