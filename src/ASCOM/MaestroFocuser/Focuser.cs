@@ -28,7 +28,7 @@ namespace ASCOM.MaestroFocuser
 
 		private int minSocketServerInterfaceVersion = 1000000;	// start off major version 1
 
-		private const long clockTicksPerMillisecond = 10000;	// there are 10,000 ticks in 1ms
+		private const long clockTicksPerMillisecond = TimeSpan.TicksPerMillisecond;
 		int dynamicStatusLatency = 1500;	// time in milliseconds to latch out the shared status update problem
 		long isMovingLatchTimeout = 0;		// time in ClockTicks after which move latching RW is cleared :
 											//  -- value 0 means ignore latching (clear latch and get status on every query)
