@@ -9,7 +9,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The focuser jobs, through the driver against the Maestro stand-in.
+/// What the ASCOM client does with the focuser, through the driver against the Maestro stand-in.
 /// </summary>
 public class FocuserTests : IDisposable
 {
